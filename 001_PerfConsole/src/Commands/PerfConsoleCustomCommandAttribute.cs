@@ -1,0 +1,8 @@
+using System;
+
+namespace PerfConsole.Commands
+{
+    public class PerfConsoleCustomCommandAttribute : Attribute
+    {
+    }
+}
