@@ -6,6 +6,7 @@ using PerfConsole;
 using PerfConsole.Data;
 using PerfConsole.Shared;
 using PerfConsole.Commands;
+using BuiltIn = PerfConsole.Commands.BuiltIn;
 
 namespace PerfConsole
 {
@@ -89,6 +90,9 @@ namespace PerfConsole
             catch (KeyNotFoundException e)
             {
                 ERROR.WRITE( "Temp doesn't currently exist, returning NULL" );
+                input = "";
+                data = null;
+                return null;
             }
             // The input is consumed here, so the caller never passes the saved-result text on as
             // command arguments.
@@ -512,6 +516,8 @@ namespace PerfConsole
                     {
                         case '@':
                             ntemp = ResolveSaved(ref data, ref begin_sequence);
+                            if (data == null)
+                                return null;
                             data.Commands.Push(ntemp, null);
                             break;
                         case '{':

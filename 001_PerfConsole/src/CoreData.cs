@@ -8,6 +8,8 @@ using PerfConsole.Shared;
 using PerfConsole.Providers;
 using PerfConsole.Providers.VSProfiler;
 using PerfConsole.Commands.BuiltIn;
+using CallTree = PerfConsole.Providers.VSProfiler.CallTree;
+using Info = PerfConsole.Providers.VSProfiler.Info;
 
 namespace PerfConsole
 {
@@ -61,8 +63,8 @@ namespace PerfConsole
             try
             {
                 //Lop off the ".vsp" if any, and remove any directory structure
-                int lastDir = filename.LastIndexOf('\\');
-                // This skips past the last backslash, or starts at 0 when there is none, so only
+                int lastDir = filename.LastIndexOfAny(new char[] { '\\', '/' });
+                // This skips past the last backslash or slash, or starts at 0 when there is none, so only
                 // the file name part remains.
                 lastDir = lastDir != -1 ? lastDir + 1 : 0;
 

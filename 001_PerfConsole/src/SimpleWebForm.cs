@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 using System.IO;
 using System.Dynamic;
 using PerfConsole.Data;
-using PerfConsole.Data.PerfData;
+using static PerfConsole.Data.PerfData;
 using PerfConsole.Data.Output;
 using PerfConsole.Shared;
 using System.Collections.Generic;

@@ -141,7 +141,7 @@ namespace PerfConsole
                 {
                     // With no exePath, the folder holding the executable is used, keeping its
                     // trailing backslash, e.g. "C:\tools\pc.exe" gives "C:\tools\".
-                    string readPath = exePath ?? Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOf("\\") + 1);
+                    string readPath = exePath ?? Application.ExecutablePath.Substring(0, Application.ExecutablePath.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
 
                     // The search list is built only once. The order is executable folder, current
                     // directory, then PERFCONSOLE_CONFIG, with duplicates skipped. If the variable

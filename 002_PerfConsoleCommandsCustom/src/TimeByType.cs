@@ -7,10 +7,8 @@ using PerfConsole.Commands;
 using PerfConsole.Data;
 using PerfConsole.Data.Output;
 using PerfConsole.Data.Output.Html;
-using PerfConsole.Data.Output.Html.Drawing;
 using PerfConsole.Data.Types;
 using PerfConsole.Settings;
-using PerfConsole.Util;
 
 namespace PerfConsole.Commands.Custom
 {
@@ -325,7 +323,7 @@ namespace PerfConsole.Commands.Custom
 
         public class TypeTablePrinter : ConsoleTablePrinter<Type>
         {
-            const ColorHolder.Color COLOR_Signature = ColorHolder.Color.Orange;
+            const ColorHolder.Color COLOR_Signature = ColorHolder.Color.Yellow;
             const ColorHolder.Color COLOR_FunctionName = ColorHolder.Color.Green;
 
             /// <summary>
@@ -343,7 +341,7 @@ namespace PerfConsole.Commands.Custom
                 cols.Add(new Column(typeof(float), "Exclusive", 10, true));
                 cols.Add(new ColorColumn("Type Name", 100, new Regex("(.*)"), new ColorHolder.Color[] { COLOR_FunctionName }));
                 cols.Add(new Column(typeof(string), "Module Name", 15));
-                AddColumns(cols.ToArray(), truncateMiddle: true);
+                AddColumns(cols.ToArray(), trimToColumn: true);
 
                 AddTitle("Types");
                 sl.Add("");
@@ -414,8 +412,12 @@ namespace PerfConsole.Commands.Custom
                 : base(data, commands, showCounts)
             {
                 // The two indices let each column point its anchor at the right command list.
-                short stdSortingCommandIdx = commands.AddCommandList(StandardCommands.GetSortingCommands(data));
-                idxCommandList = commands.AddCommandList(TypeTablePrinterHtml.GetTypeCommands());
+                short stdSortingCommandIdx = 0;
+                if (this.UseCommands)
+                {
+                    stdSortingCommandIdx = commands.AddCommandList(StandardCommands.GetSortingCommands(data));
+                    idxCommandList = commands.AddCommandList(TypeTablePrinterHtml.GetTypeCommands());
+                }
 
                 List<Column> cols = new List<Column>();
                 if (this.ShowCounts)
@@ -429,7 +431,7 @@ namespace PerfConsole.Commands.Custom
                 cols.Add(new Column(typeof(string), "Module Name", 200));
 
 
-                AddColumns(cols.ToArray(), truncateMiddle: true);
+                AddColumns(cols.ToArray(), trimToColumn: true);
 
                 StartTable();
 

@@ -3,7 +3,7 @@ namespace PerfConsole.Commands
     using System;
     using System.Reflection;
 
-    using ColorHolder;
+    using static ColorHolder;
 
     using PerfConsole.Data;
 

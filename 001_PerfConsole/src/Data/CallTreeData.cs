@@ -4,7 +4,6 @@ using PerfConsole.Shared;
 using PerfConsole.Data;
 using PerfConsole.Data.Types;
 using PerfConsole.Data.Output;
-using PerfConsole.Shared.Automata;
 using PerfConsole.Data.Output.Html;
 using PerfConsole.Settings;
 

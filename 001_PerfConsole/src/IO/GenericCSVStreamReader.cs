@@ -96,7 +96,7 @@ namespace PerfConsole.IO
             _file.Close();
         }
 
-        public void SkipLine()
+        public void ReadHeaderLine()
         {
             MoveToNextLine();
         }

@@ -177,7 +177,7 @@ namespace PerfConsole.Shared
             commands.Push( new ListCommand() );
         }
 
-        public void Push(string name, object[] arguments)
+        public void Push(string name, params object[] arguments)
         {
             commands.Push( new Command( name, arguments ) );
         }
@@ -219,7 +219,7 @@ namespace PerfConsole.Shared
             return -1;
         }
 
-        public void ReplaceArguments( int pos, object[] arguments)
+        public void ReplaceArguments( int pos, params object[] arguments)
         {
             // Throws IndexOutOfRangeException when pos is beyond the stack depth.
             commands.Peek( pos ).SetArguments( arguments );

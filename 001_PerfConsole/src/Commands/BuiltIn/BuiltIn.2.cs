@@ -7,6 +7,7 @@ using System.Reflection;
 
 using PerfConsole.Data;
 using PerfConsole.Data.Types;
+using Module = PerfConsole.Data.Types.Module;
 using PerfConsole.Data.Output;
 using PerfConsole.Data.Output.Html;
 

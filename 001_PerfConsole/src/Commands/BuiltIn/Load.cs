@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using PerfConsole.Collections;
 using PerfConsole.Commands;
 using PerfConsole.Data;
 using PerfConsole.Shared;

@@ -99,6 +99,7 @@ namespace PerfConsole.Commands.BuiltIn
             get { return help; }
         }
         private static readonly string help = "Display the 'PerfConsole Usage' document.";
+        private static readonly string document = "PerfConsole.mht";
 
         /// <summary>
         /// Opens the usage document with its shell-associated program. An empty path means FindFile
@@ -108,16 +109,23 @@ namespace PerfConsole.Commands.BuiltIn
         {
             System.Diagnostics.ProcessStartInfo objStart = new System.Diagnostics.ProcessStartInfo();
             objStart.UseShellExecute = true;
-            objStart.FileName = PerfConsole.Shared.FileFinder.FindFile("PerfConsole.mht", CmdStart.Configuration.ConfiguartionPaths);
+            objStart.FileName = PerfConsole.Shared.FileFinder.FindFile(document, CmdStart.Configuration.ConfiguartionPaths);
             if (objStart.FileName != "")
             {
+                // Mono's shell execute refuses a document that is not executable, so on Unix the
+                // document is handed to xdg-open, the desktop's opener, directly.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    objStart.Arguments = "\"" + objStart.FileName + "\"";
+                    objStart.FileName = "xdg-open";
+                }
                 System.Diagnostics.Process objProcess = new System.Diagnostics.Process();
                 objProcess.StartInfo = objStart;
                 objProcess.Start();
             }
             else
             {
-                ERROR.WRITE("Could not find PerfConsole_Usage.mht. It should be next to the executable.");
+                ERROR.WRITE("Could not find " + document + ". It should be next to the executable.");
                 
             }
         }

@@ -109,10 +109,9 @@ namespace PerfConsole.Data.Output
                     cdtt[j++] = i;
                 c.formattingString = "{0" + sizeString + ":" + typeChar + "} ";
                 headerFormattingString += "{" + i + sizeString + ":g} ";
-                // The row format string is offset by one, so its argument i + 1 points at column i
-                // + 1. AddInternal passes values starting at 0, so the colored path, which uses
-                // each column's own "{0...}" format, is the one that lines up.
-                this.formattingString += "{" + (i + 1) + sizeString + ":" + typeChar + "} ";
+                // Argument i of the row format string is column i, as AddInternal passes the values
+                // from index 0.
+                this.formattingString += "{" + i + sizeString + ":" + typeChar + "} ";
                 this.emptyLineFormattingString += "{" + i + sizeString + ":g} ";
                 string name = c.name;
                 // Header names longer than the column are cut to its width.

@@ -1,7 +1,7 @@
 using PerfConsole.Data.Types;
 using PerfConsole.Settings;
-using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 
 namespace PerfConsole.Data.Output
 {
@@ -10,30 +10,36 @@ namespace PerfConsole.Data.Output
     /// </summary>
     public class ModuleTablePrinter : ConsoleTablePrinter<Module>
     {
-        const ConsoleColor COLOR_ModuleName = ConsoleColor.Green;
+        // Module name color
+        private const ColorHolder.Color COLOR_ModuleName = ColorHolder.Color.Green;
 
         public ModuleTablePrinter(string name)
             : base(name, PublicSettings.ShowCounts)
         {
+            // Column order must match the argument order passed to AddInternal in Add, so counts
+            // come first only when ShowCounts is set.
             List<Column> columns = new List<Column>();
             if (this.ShowCounts)
             {
                 columns.Add(new Column(typeof(long), "Exclusive Count", 10));
                 columns.Add(new Column(typeof(long), "Inclusive Count", 10));
             }
+            // The percentage columns get the extra true flag; the count columns do not.
             columns.Add(new Column(typeof(float), "Exclusive", 10, true));
             columns.Add(new Column(typeof(float), "Inclusive", 10, true));
-
-            columns.Add(new Column(typeof(string), "Module Name"));
+            ColorHolder.Color[] colors = { COLOR_ModuleName };
+            columns.Add(new ColorColumn("Module Name", new Regex("^(.*)"), colors));
 
             AddColumns(columns.ToArray(), true);
             AddTitle(name);
+            // Blank line between the title and the header row.
             sl.Add("");
             AddHeader();
         }
 
         /// <summary>
         /// There is no module-name column, so each row has only two or four values, plus the name.
+        /// Percentages are stored as 0..100 but passed as fractions, e.g. 42.5 becomes 0.425.
         /// </summary>
         public override void Add(Module m)
         {

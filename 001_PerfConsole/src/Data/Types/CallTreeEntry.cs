@@ -4,7 +4,6 @@ namespace PerfConsole.Data.Types
     using System.Collections;
     using System.Collections.Generic;
     using System.Runtime;
-    using PerfConsole.Common;
     using PerfConsole.Data;
 
     public sealed class CallTreeEntry : 

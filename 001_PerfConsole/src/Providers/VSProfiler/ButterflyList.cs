@@ -11,7 +11,6 @@ using Shared_PC = PerfConsole.Shared;
 
 using Function = PerfConsole.Data.Types.Function;
 using Module = PerfConsole.Data.Types.Module;
-using Process = PerfConsole.Data.Types.Process;
 
 namespace PerfConsole.Providers.VSProfiler {
     /// <summary>
@@ -157,11 +156,12 @@ namespace PerfConsole.Providers.VSProfiler {
                 uint INCLUSIVE_PERCENT_COL = 8;
                 uint ADDRESS_COL = 9;
 
+                Column[] mColumns;
                 switch (profType) {
                     case ProfileType.Sampled:
                         // Ten columns are read in both layouts, so the same index variables serve
                         // both kinds of report.
-                        Column[] mColumns = new Column[10];
+                        mColumns = new Column[10];
                         mColumns[0] = new Column((uint)CALLERCALLEE_FIELDS_SAMPLED.TYPE, ColumnType.INT32);
                         mColumns[1] = new Column((uint)CALLERCALLEE_FIELDS_SAMPLED.FUNCTION_NAME, ColumnType.STRING);
                         mColumns[2] = new Column((uint)CALLERCALLEE_FIELDS_SAMPLED.EXCLUSIVE_SAMPLES, ColumnType.INT64);

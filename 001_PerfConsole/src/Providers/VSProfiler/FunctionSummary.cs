@@ -20,7 +20,7 @@ namespace PerfConsole.Providers.VSProfiler
 			filename = Helpers.CorrectName(filename, "_FunctionSummary.CSV");
 			// Sorted by inclusive percentage, highest first. The module summary sorts by exclusive
 			// percentage.
-			PerfData ret = FunctionSummaryCSVReader.ReadFunctionSummary(filename);
+			FunctionSummaryData ret = FunctionSummaryCSVReader.ReadFunctionSummary(filename);
 			//enforce the default sorting key
 			ret = (FunctionSummaryData)ret.Sort(PerfData.SortField.InclusivePercentage, PerfData.SortDirection.Descending);
 			return ret;

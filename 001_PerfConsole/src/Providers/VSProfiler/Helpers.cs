@@ -11,7 +11,6 @@ using Shared_PC = PerfConsole.Shared;
 
 using Function = PerfConsole.Data.Types.Function;
 using Module = PerfConsole.Data.Types.Module;
-using Process = PerfConsole.Data.Types.Process;
 
 namespace PerfConsole.Providers.VSProfiler
 {
@@ -49,10 +48,10 @@ namespace PerfConsole.Providers.VSProfiler
         /// Decides the report kind from the first line's comma count. A trailing comma produces one
         /// empty field, which is ignored. Any other count falls back to sampled with a message.
         /// </summary>
-        public static ProfileType FigureOutProfileType(String filename, int numColsInSampled, int numColsInInstrumented)
+        public static ProfileType FigureOutProfileType(String filename, uint numColsInSampled, uint numColsInInstrumented)
         {
-            int sampledColsPer = numColsInSampled;
-            int instrColsPer = numColsInInstrumented;
+            int sampledColsPer = (int)numColsInSampled;
+            int instrColsPer = (int)numColsInInstrumented;
 
             using (StreamReader reader = new StreamReader(new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read)))
             {

@@ -11,7 +11,6 @@ using Shared_PC = PerfConsole.Shared;
 
 using Function = PerfConsole.Data.Types.Function;
 using Module = PerfConsole.Data.Types.Module;
-using Process = PerfConsole.Data.Types.Process;
 
 namespace PerfConsole.Providers.VSProfiler
 {

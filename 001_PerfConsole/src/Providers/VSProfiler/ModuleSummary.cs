@@ -21,7 +21,7 @@ namespace PerfConsole.Providers.VSProfiler
 			filename = Helpers.CorrectName(filename, "_ModuleSummary.CSV");
 			// The result is sorted by exclusive percentage, highest first. The function summary
 			// sorts by inclusive percentage instead.
-			PerfData ret = ModuleSummaryCSVReader.ReadModuleSummary(filename);
+			ModuleSummaryData ret = ModuleSummaryCSVReader.ReadModuleSummary(filename);
 			//enforce the default sorting key
 			ret = (ModuleSummaryData)ret.Sort(PerfData.SortField.ExclusivePercentage, PerfData.SortDirection.Descending);
 			return ret;

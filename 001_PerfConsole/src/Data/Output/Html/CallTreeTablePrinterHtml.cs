@@ -257,12 +257,12 @@ namespace PerfConsole.Data.Output.Html
                         sbTd.Append(spacer);
                 }
                 sbTd.Append("</td>");
-                padding = "<table " + this.CmdStart.Style + " width='100%'><tr valign='top'>" + sbTd.ToString() + "<td width='100%'>" + functionName + "</td></tr></table>";
+                padding = "<table " + CmdStart.Style + " width='100%'><tr valign='top'>" + sbTd.ToString() + "<td width='100%'>" + functionName + "</td></tr></table>";
             }
             else
             {
                 // An empty first cell keeps depth-0 rows the same shape as indented rows.
-                padding = "<table " + this.CmdStart.Style + " width='100%'><tr valign='top'><td></td><td width='100%'>" + functionName + "</td></tr></table>";
+                padding = "<table " + CmdStart.Style + " width='100%'><tr valign='top'><td></td><td width='100%'>" + functionName + "</td></tr></table>";
             }
             return padding;
         }
