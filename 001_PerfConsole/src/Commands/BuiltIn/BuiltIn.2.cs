@@ -125,13 +125,12 @@ namespace PerfConsole.Commands.BuiltIn
                 // if a filename is given output it to a file
                 if (filename != null)
                 {
-                    // FileMode.Create truncates an existing file. Each entry is written with
-                    // Write, so the file contains only the line breaks present in the strings
-                    // themselves.
+                    // FileMode.Create truncates an existing file. Each entry is written as a line
+                    // of its own, as it is on the console.
                     using (StreamWriter writer = new StreamWriter(new FileStream(filename, FileMode.Create)))
                     {
                         for (int i = 0; i < strs.Count; i++)
-                            writer.Write(strs[i]);
+                            writer.WriteLine(strs[i]);
 
                         MESSAGE.WRITE("Html output rendered to: " + filename);
                     }

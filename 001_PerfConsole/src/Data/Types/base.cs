@@ -117,8 +117,8 @@ namespace PerfConsole.Data.Types
             int System.Collections.Generic.IComparer<T>.Compare(T x, T y)
             {
                 if (backwards)
-                    return string.Compare(y.Name, x.Name);
-                else return string.Compare(x.Name, y.Name);
+                    return string.Compare(x.Name, y.Name);
+                else return string.Compare(y.Name, x.Name);
             }
         }
 
