@@ -224,7 +224,8 @@ namespace PerfConsole
                 {
                     case '@':
                         ntemp = ResolveSaved(ref ndata, ref temptuple);
-                        ndata.Commands.Push(ntemp, null);
+                        if (ndata != null)
+                            ndata.Commands.Push(ntemp, null);
                         break;
                     default:
                         ndata = ExecuteCommandSequence(null, temptuple);

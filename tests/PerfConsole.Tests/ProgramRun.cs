@@ -40,7 +40,7 @@ namespace PerfConsole.Tests
         /// Runs the program with the arguments, typing stdin at its prompt, and returns all it
         /// printed. The working folder is the given one, or a new one.
         /// </summary>
-        public static string Run(string stdin, string workingFolder, IDictionary<string, string> environment, params string[] args)
+        public static string RunIn(string stdin, string workingFolder, IDictionary<string, string> environment, params string[] args)
         {
             var start = new ProcessStartInfo("mono");
             start.Arguments = "\"" + Exe + "\"";
@@ -69,7 +69,7 @@ namespace PerfConsole.Tests
 
         public static string Run(params string[] args)
         {
-            return Run(null, null, null, args);
+            return RunIn(null, null, null, args);
         }
 
         /// <summary>Runs the commands with /console on a sampled profile named run.</summary>

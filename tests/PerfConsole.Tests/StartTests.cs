@@ -4,6 +4,7 @@ using Xunit;
 
 namespace PerfConsole.Tests
 {
+    /// <summary>The command line: modes, profile and folder arguments, /cmd, /? and the old syntax.</summary>
     public class StartTests
     {
         [Fact]
@@ -17,6 +18,62 @@ namespace PerfConsole.Tests
             Assert.Contains(">>>>> Function Name", output);
             Assert.Matches(@"30 +90 +30\.00 % +90\.00 % +Main\.Worker\.Run\(\) +app\.exe", output);
             Assert.Contains("Exiting PerfConsole", output);
+        }
+
+        [Fact]
+        public void WindowStartShowsThePromptAndEndsOnExit()
+        {
+            string vsp = TestProfile.Write(ProgramRun.NewFolder(), "run");
+
+            string output = ProgramRun.RunIn("exit\n", null, null, vsp);
+
+            Assert.Contains("into @run", output);
+            Assert.Contains("Welcome to PerfConsole", output);
+            Assert.Contains("> ", output);
+            Assert.Contains("Exiting PerfConsole", output);
+        }
+
+        [Fact]
+        public void UsageOptionPrintsTheHelpAndEnds()
+        {
+            string output = ProgramRun.Run("/?");
+
+            Assert.Contains("Usage: PerfConsole {/?} {/console} {profile} {directory} {/cmd commands}", output);
+            Assert.DoesNotContain("Welcome", output);
+        }
+
+        [Fact]
+        public void OldProfileOptionIsRefusedWithTheHelp()
+        {
+            string output = ProgramRun.Run("/console", "/prof=run.vsp");
+
+            Assert.Contains("/prof= and /profdir= are no longer supported", output);
+            Assert.Contains("Usage: PerfConsole", output);
+            Assert.DoesNotContain("Welcome", output);
+        }
+
+        [Fact]
+        public void FolderArgumentLoadsEveryProfileInIt()
+        {
+            string folder = ProgramRun.NewFolder();
+            TestProfile.Write(folder, "first");
+            TestProfile.Write(folder, "second", instrumented: true);
+
+            string output = ProgramRun.Run("/console", folder, "/cmd", "modules @second | count; exit");
+
+            Assert.Contains("into @first", output);
+            Assert.Contains("into @second", output);
+            Assert.Matches(@"(?m)^2\r?$", output);
+        }
+
+        [Fact]
+        public void CmdRunsTheCommandsOfTheSequenceInTurn()
+        {
+            string output = ProgramRun.Run("/console", "/cmd", "label one; label two; exit");
+
+            int one = output.IndexOf("one");
+            Assert.True(one > 0, output);
+            Assert.True(output.IndexOf("two", one) > one, output);
         }
     }
 }
