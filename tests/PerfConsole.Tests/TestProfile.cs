@@ -24,11 +24,11 @@ namespace PerfConsole.Tests
         // then the field count, per report and layout.
         class Layout
         {
-            public int Name, Exc, Inc, ExcPct, IncPct, Address, Module, First, Count;
+            public int Name, Exc, Inc, ExcPct, IncPct, Address, Module, First, Count, Source = -1, Line = -1;
         }
 
-        static readonly Layout sampledFunctions = new Layout { Name = 0, Exc = 1, Inc = 2, Module = 9, ExcPct = 12, IncPct = 13, Address = 22, First = -1, Count = 23 };
-        static readonly Layout instrFunctions = new Layout { Address = 7, Name = 18, Module = 21, Exc = 25, Inc = 27, ExcPct = 43, IncPct = 45, First = -1, Count = 48 };
+        static readonly Layout sampledFunctions = new Layout { Name = 0, Exc = 1, Inc = 2, Line = 7, Source = 8, Module = 9, ExcPct = 12, IncPct = 13, Address = 22, First = -1, Count = 23 };
+        static readonly Layout instrFunctions = new Layout { Address = 7, Line = 8, Name = 18, Source = 19, Module = 21, Exc = 25, Inc = 27, ExcPct = 43, IncPct = 45, First = -1, Count = 48 };
         static readonly Layout sampledModules = new Layout { Name = 0, Exc = 1, Inc = 2, ExcPct = 9, IncPct = 10, Address = -1, Module = -1, First = -1, Count = 18 };
         static readonly Layout instrModules = new Layout { Name = 16, Exc = 20, Inc = 22, ExcPct = 38, IncPct = 40, Address = -1, Module = -1, First = -1, Count = 43 };
         static readonly Layout sampledTree = new Layout { First = 0, Name = 1, Exc = 2, Inc = 3, Module = 10, ExcPct = 13, IncPct = 14, Address = 21, Count = 23 };
@@ -90,6 +90,12 @@ namespace PerfConsole.Tests
                 fields[layout.Module] = (string)f[1];
             if (layout.Address >= 0)
                 fields[layout.Address] = f[2].ToString();
+            // The function summary names each function's source as the build machine saw it.
+            if (layout.Source >= 0)
+            {
+                fields[layout.Source] = @"C:\build\" + ((string)f[0]).Split('.')[1] + ".cs";
+                fields[layout.Line] = "12";
+            }
             fields[layout.Exc] = f[3].ToString();
             fields[layout.Inc] = f[4].ToString();
             // The samples add up to 100, so the percentages equal them.
