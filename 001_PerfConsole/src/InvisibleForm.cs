@@ -13,11 +13,6 @@ namespace PerfConsole
     {
         public delegate void CreateHtmlFormDelegate(string name, PerfData.IHtmlPrintable data);
 
-        public InvisibleForm()
-        {
-            this.ShowInTaskbar = false;
-        }
-
         public void CreateHtmlForm(string name, PerfData.IHtmlPrintable data)
         {
             new SimpleWebForm(name, data).Show();
