@@ -90,14 +90,13 @@ namespace PerfConsole
             catch (KeyNotFoundException e)
             {
                 ERROR.WRITE( "Temp doesn't currently exist, returning NULL" );
-                input = "";
-                data = null;
-                return null;
             }
             // The input is consumed here, so the caller never passes the saved-result text on as
             // command arguments.
             input = "";
             data = newData;
+            if (data == null)
+                return null;
 
             // reset the command stack so we don't process any commands in the stack by mistake
             data.ResetCommandStack();

@@ -42,8 +42,14 @@ namespace PerfConsole.Tests
         /// </summary>
         public static string RunIn(string stdin, string workingFolder, IDictionary<string, string> environment, params string[] args)
         {
+            return RunExe(Exe, stdin, workingFolder, environment, args);
+        }
+
+        /// <summary>As RunIn, with another copy of the executable.</summary>
+        public static string RunExe(string exe, string stdin, string workingFolder, IDictionary<string, string> environment, params string[] args)
+        {
             var start = new ProcessStartInfo("mono");
-            start.Arguments = "\"" + Exe + "\"";
+            start.Arguments = "\"" + exe + "\"";
             foreach (string arg in args)
                 start.Arguments += " \"" + arg.Replace("\"", "\\\"") + "\"";
             start.UseShellExecute = false;

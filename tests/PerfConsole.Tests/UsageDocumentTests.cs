@@ -36,17 +36,9 @@ namespace PerfConsole.Tests
                 if (!file.EndsWith(".mht"))
                     File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
 
-            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(copy, "PerfConsole.exe") + "\" /console /cmd \"??; exit\"");
-            start.UseShellExecute = false;
-            start.RedirectStandardOutput = true;
-            start.WorkingDirectory = copy;
-            using (Process process = Process.Start(start))
-            {
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
+            string output = ProgramRun.RunExe(Path.Combine(copy, "PerfConsole.exe"), null, copy, null, "/console", "/cmd", "??; exit");
 
-                Assert.Contains("ERROR: Could not find PerfConsole.mht. It should be next to the executable.", output);
-            }
+            Assert.Contains("ERROR: Could not find PerfConsole.mht. It should be next to the executable.", output);
         }
     }
 }
