@@ -24,8 +24,9 @@ namespace PerfConsole
 
         public string ReadLine()
         {
+            // The end of redirected input ends the program, as exit does.
             if (Console.IsInputRedirected || Console.IsOutputRedirected)
-                return Console.In.ReadLine();
+                return Console.In.ReadLine() ?? throw new CmdStart.CmdStartExitException();
 
             line = new StringBuilder();
             pos = 0;

@@ -2,11 +2,11 @@ using Xunit;
 
 namespace PerfConsole.Tests
 {
-    /// <summary>The prompt reads plain lines when its input is redirected.</summary>
+    /// <summary>The prompt reads plain lines when its input is redirected, and ends at q or at the end of input.</summary>
     public class PromptTests
     {
         [Fact]
-        public void PipedLinesRunInTurnUntilQ()
+        public void PipedLinesRunInTurnUntilQOrTheEndOfInput()
         {
             string vsp = TestProfile.Write(ProgramRun.NewFolder(), "run");
 
@@ -18,6 +18,11 @@ namespace PerfConsole.Tests
             Assert.Matches(@"(?m)^> > 4\r?$", output.Substring(first));
             Assert.Contains("Exiting PerfConsole", output);
             Assert.DoesNotContain("never", output);
+
+            // Input that ends without q ends the program the same way.
+            string unended = ProgramRun.RunIn("functions @run | count\n", null, null, "/console", vsp);
+            Assert.Matches(@"(?m)^> 4\r?$", unended);
+            Assert.Contains("Exiting PerfConsole", unended);
         }
     }
 }
