@@ -24,6 +24,7 @@ namespace PerfConsole.Tests
             Assert.Contains("sort", accepts);
             Assert.DoesNotContain("timebytype", accepts.Substring(0, accepts.IndexOf(">")));
             Assert.Contains("No command found with this name: nothing", output);
+            Assert.DoesNotContain("Exception", output);
         }
 
         [Fact]

@@ -563,6 +563,9 @@ namespace PerfConsole.Commands
                         if (objSelectedMethod.ReturnType != typeof(void))
                         {
                             objResult = objSelectedMethod.Invoke(null, objParams) as PerfData;
+                            // A command that gives null, such as help with an unknown name, hands the null on.
+                            if (objResult == null)
+                                return null;
                             // A result that holds no command history of its own takes over the
                             // input's history, so the chain of commands keeps going across piped
                             // calls.
