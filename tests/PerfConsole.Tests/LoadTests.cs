@@ -37,6 +37,29 @@ namespace PerfConsole.Tests
         }
 
         [Fact]
+        public void ReportsWithLfLinesNoFinalLineEndOrAShortRowAreReadRowByRow()
+        {
+            string folder = ProgramRun.NewFolder();
+            string vsp = TestProfile.Write(folder, "run");
+            // LF lines, none after the last row, and module names that differ only in their last
+            // four bytes.
+            string functions = Path.Combine(folder, "run_FunctionSummary.CSV");
+            File.WriteAllText(functions, File.ReadAllText(functions).Replace("\r\n", "\n").TrimEnd('\n')
+                .Replace("app.exe", "core.exe").Replace("lib.dll", "core.dll"));
+            // A row that ends before the columns read, ahead of another row.
+            string modules = Path.Combine(folder, "run_ModuleSummary.CSV");
+            File.WriteAllText(modules, File.ReadAllText(modules).Replace("\r\napp.exe", "\r\nshort.dll,1,1,,\r\napp.exe"));
+
+            string output = ProgramRun.Run("/console", vsp, "/cmd", "set ShowCounts false; functions @run; modules @run; exit");
+
+            Assert.Matches(@"30\.00 % +90\.00 % +Main\.Worker\.Run\(\) +core\.exe", output);
+            Assert.Matches(@"60\.00 % +60\.00 % +System\.Text\.Parse\(int,int\) +core\.dll", output);
+            Assert.Matches(@"5\.00 % +5\.00 % +Util\.Helper\.Log +core\.dll", output);
+            Assert.Matches(@"65\.00 % +65\.00 % +lib\.dll", output);
+            Assert.DoesNotContain("short.dll", output);
+        }
+
+        [Fact]
         public void ProfileWithoutReportsIsReportedAndNotSaved()
         {
             string folder = ProgramRun.NewFolder();

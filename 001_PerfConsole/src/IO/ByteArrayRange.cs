@@ -83,7 +83,7 @@ namespace PerfConsole.IO
                     {
                         int* i1 = (int*)p1;
                         int* i2 = (int*)p2;
-                        for (int x = 4; x < l1; x += 4)
+                        for (int x = 4; x <= l1; x += 4)
                         {
                             if (*i1++ != *i2++)
                             {

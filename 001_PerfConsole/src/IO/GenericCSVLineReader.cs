@@ -78,8 +78,16 @@ namespace PerfConsole.IO
                     currentPos++;
                 }
             }
-            // The last column has no trailing comma, so it is never found and returns an empty
-            // string, as does a column beyond the end.
+            // The last column has no trailing comma: it runs to the end of the line. A column
+            // beyond the end returns an empty string.
+            if (currentCol == colNum)
+            {
+                if (cP < line.Length && line[cP] == '"')
+                {
+                    return line.Substring(cP + 1, line.Length - cP - 2);
+                }
+                return line.Substring(cP);
+            }
             return "";
         }
     }

@@ -45,7 +45,6 @@ namespace PerfConsole.IO
 
         public GenericCSVStreamReader(string file, Column[] colSpec)
         {
-            _file = new FileStream(file, FileMode.Open, FileAccess.Read);
             _buffer = new byte[BUFFER_SIZE];
             _bufferPos = 0;
             _bufferSize = BUFFER_SIZE;
@@ -54,6 +53,8 @@ namespace PerfConsole.IO
 
             _columnSpec = colSpec;
             ValidateColumnSpec();
+            // Opened once the spec is known to be good, so a refused spec leaves no file open.
+            _file = new FileStream(file, FileMode.Open, FileAccess.Read);
             CreateColumnSpecArrays(out _strings, out _ints, out _longs, out _floats);
             _currentColumnNumber = 0;
             _stringSeenLists = new Dictionary<ByteArrayRange, string>[_strings.Length];
@@ -348,14 +349,11 @@ namespace PerfConsole.IO
         private void EnsureHaveBufferWorker(ref int posToSaveFrom)
         {
             int partial = _bufferEndPos - posToSaveFrom;
-            // The partial field is moved to the front only if it does not overlap its destination;
-            // otherwise reading continues after it.
-            if (partial <= posToSaveFrom)
-            {
-                Array.Copy(_buffer, posToSaveFrom, _buffer, 0, partial);
-                _bufferPos = partial;
-                posToSaveFrom = 0;
-            }
+            // The partial field is moved to the front, and Array.Copy keeps it intact when it
+            // overlaps its destination.
+            Array.Copy(_buffer, posToSaveFrom, _buffer, 0, partial);
+            _bufferPos = partial;
+            posToSaveFrom = 0;
             _bufferEndPos = _file.Read(_buffer, _bufferPos, _bufferSize - _bufferPos);
             if (_bufferEndPos == 0)
             {
@@ -423,7 +421,16 @@ namespace PerfConsole.IO
             {
                 if (_bufferPos >= _bufferEndPos)
                 {
+                    int read = _bufferPos - start;
                     EnsureHaveBuffer(ref start);
+                    // A file that ends without a line end ends its last field with the data.
+                    if (_EOF)
+                    {
+                        snapColumn = movingToColumn;
+                        end = start + read;
+                        lastCharIsEOL = true;
+                        break;
+                    }
                 }
                 b = _buffer[_bufferPos++];
                 if (movingToColumn)
@@ -444,6 +451,9 @@ namespace PerfConsole.IO
                             (b == (byte)CharAsByte.CR))
                         {
                             lastCharIsEOL = true;
+                            // The line feed is left for MoveToNextLine, which ends the row on it.
+                            if (b == (byte)CharAsByte.LF)
+                                _bufferPos--;
                         }
                         break;
                     }
@@ -474,6 +484,13 @@ namespace PerfConsole.IO
                     {
                         ignoreComma = !ignoreComma;
                         continue;
+                    }
+                    else if (b == (byte)CharAsByte.LF && !ignoreComma)
+                    {
+                        // The row ended before the column: it is short, and the line feed is
+                        // left for MoveToNextLine.
+                        _bufferPos--;
+                        return false;
                     }
                 }
             }
