@@ -211,6 +211,9 @@ namespace PerfConsole
             input = input.Substring(1, input.Length - 2);
 
             string[] tuple = SplitListCommandSequences(input);
+            // The tuple is consumed here, as a saved result is, so its text is not passed on as
+            // command arguments.
+            input = "";
 
             List<PerfData> list = new List<PerfData>();
             for (int i = 0; i < tuple.Length; i++)

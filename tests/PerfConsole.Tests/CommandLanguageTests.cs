@@ -10,7 +10,7 @@ namespace PerfConsole.Tests
         {
             string output = ProgramRun.RunOnProfile(
                 "set ShowCounts false; functions @run | find Module lib | save libs; @libs | count; " +
-                "{@libs, @nope, modules @run | bottom 1}");
+                "{@libs, @nope, modules @run | bottom 1}; label TUPLE-ARGUMENT; print {modules @run, @libs}");
 
             Assert.Contains("Saved FunctionSummaryData to '@libs'", output);
             Assert.Matches(@"(?m)^2\r?$", output);
@@ -21,6 +21,11 @@ namespace PerfConsole.Tests
             Assert.True(function > tuple && module > function, output);
             Assert.Contains("Temp doesn't currently exist", output);
             Assert.DoesNotContain("Main.Worker.Run()", output.Substring(tuple));
+
+            // A tuple as a command's argument is its input, not also its argument text.
+            string argument = output.Substring(output.IndexOf("TUPLE-ARGUMENT"));
+            Assert.Contains("This is a PerfDataList:", argument);
+            Assert.Matches(@"app\.exe[\s\S]*Util\.Helper\.Log", argument);
         }
 
         [Fact]
