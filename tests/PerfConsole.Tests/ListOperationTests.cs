@@ -51,7 +51,8 @@ namespace PerfConsole.Tests
                 "functions @run | find Worker; functions @run | find Module lib; " +
                 "functions @run | find ModuleAndName app.exe!Main.Worker; functions @run | find Name BeginsWith Main; " +
                 "functions @run | find Name EndsWith Log; functions @run | find Name ExactlyMatches Main.Worker; " +
-                "functions @run | find Name ExactlyMatches \"Main.Worker.Run()\""));
+                "functions @run | find Name ExactlyMatches \"Main.Worker.Run()\"; " +
+                "functions @run | find ModuleAndName ExactlyMatches \"app.exe!Main.Worker.Run()\""));
 
             Assert.Equal(new[]
             {
@@ -61,6 +62,7 @@ namespace PerfConsole.Tests
                 "Main.Program Main.Worker",
                 "Util.Helper",
                 "",
+                "Main.Worker",
                 "Main.Worker",
             }, tables);
         }

@@ -98,10 +98,10 @@ namespace PerfConsole.Data.Types
                 consider = consider.Substring(0, openParen);
             }
 
-            // For an exact match on anything except Module, the full name is used, so the
-            // parameter list counts and the module part is dropped.
+            // For an exact match on anything except Module, the whole field is used, so the
+            // parameter list counts and ModuleAndName keeps its module part.
             if (type == SearchType.ExactlyMatches && field != SearchField.Module)
-                consider = Name;
+                consider = field == SearchField.Name ? Name : ModuleName + "!" + Name;
 
             bool val = false;
             switch (type)
