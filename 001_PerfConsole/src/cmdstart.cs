@@ -170,6 +170,8 @@ namespace PerfConsole
                         reader.XmlResolver = null;
                         XmlDocument doc = new XmlDocument();
                         doc.Load(reader);
+                        // Closed here, as the next file found takes this variable.
+                        reader.Close();
                         XmlElement docElem = doc.DocumentElement;
 
                         // These XPath queries start with "//", so they search the whole document
@@ -373,9 +375,9 @@ namespace PerfConsole
                         break;
 
                     default:
-                        // Any argument containing ".vsp" is taken as a profile file; any other
-                        // argument is treated as a folder and searched for .vsp files.
-                        if (args[i].ToLower().Contains(".vsp"))
+                        // Any argument containing ".vsp" or ".csv" is taken as a profile file;
+                        // any other argument is treated as a folder and searched for .vsp files.
+                        if (args[i].ToLower().Contains(".vsp") || args[i].ToLower().Contains(".csv"))
                             filenames.Add(args[i]);
                         else
                             FindProfilesInDirectory(args[i], ".vsp", filenames);

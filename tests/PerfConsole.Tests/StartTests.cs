@@ -53,16 +53,18 @@ namespace PerfConsole.Tests
         }
 
         [Fact]
-        public void FolderArgumentLoadsEveryProfileInIt()
+        public void FolderAndReportArgumentsLoadTheirProfiles()
         {
             string folder = ProgramRun.NewFolder();
             TestProfile.Write(folder, "first");
             TestProfile.Write(folder, "second", instrumented: true);
+            string report = TestProfile.Write(ProgramRun.NewFolder(), "third").Replace(".vsp", "_ModuleSummary.CSV");
 
-            string output = ProgramRun.Run("/console", folder, "/cmd", "modules @second | count; exit");
+            string output = ProgramRun.Run("/console", folder, report, "/cmd", "modules @second | count; exit");
 
             Assert.Contains("into @first", output);
             Assert.Contains("into @second", output);
+            Assert.Contains("into @third_ModuleSummary.CSV", output);
             Assert.Matches(@"(?m)^2\r?$", output);
         }
 
