@@ -424,9 +424,9 @@ namespace PerfConsole.Commands.Custom
                     cols.Add(new Column(typeof(long), "Exclusive Count", 100));
 #pragma warning disable 612,618
                 cols.Add(new Column(typeof(float), MakeSortAnchor(PerfData.SortField.ExclusivePercentage, "Exclusive", stdSortingCommandIdx), 100, true));
-                // The name column's sort anchor uses the type-command index rather than the
-                // standard sorting index used for the Exclusive column.
-                cols.Add(new Column(typeof(string), MakeSortAnchor(PerfData.SortField.Name, "Type name", idxCommandList)));
+                // The name column's sort anchor uses the standard sorting index, as the Exclusive
+                // column does.
+                cols.Add(new Column(typeof(string), MakeSortAnchor(PerfData.SortField.Name, "Type name", stdSortingCommandIdx)));
 
                 cols.Add(new Column(typeof(string), "Module Name", 200));
 

@@ -1,6 +1,10 @@
 using System.IO;
 
+using System.Text.RegularExpressions;
+
 using PerfConsole.Commands.BuiltIn;
+using PerfConsole.Data;
+using PerfConsole.Data.Output;
 
 using Xunit;
 
@@ -41,6 +45,12 @@ namespace PerfConsole.Tests
 
             Assert.Contains(">>>>> Types", output);
             Assert.Matches(@"Main\.Program[^\n]*\n[^\n]*Main\.Worker[^\n]*\n[^\n]*System\.Text[^\n]*\n[^\n]*Util\.Helper", output);
+
+            // In a window, the Type name header links to the sorting commands.
+            var commands = new FormCommandCollection();
+            string page = ((PerfData.IHtmlPrintable)CoreData.temps["last"]).GetHtmlWithCommands(commands).ToString();
+            string anchor = Regex.Match(page, @"command:(\d+)'>Type name<").Groups[1].Value;
+            Assert.StartsWith("Sort ", commands[anchor].commands[0].Name);
         }
     }
 }
