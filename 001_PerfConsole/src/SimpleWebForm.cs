@@ -486,7 +486,7 @@ namespace PerfConsole
             if (oldSelectIndex != toolStripComboBox1.SelectedIndex)
             {
                 oldSelectIndex = toolStripComboBox1.SelectedIndex;
-                GoPos(oldSelectIndex);
+                GoPos(stackPos = oldSelectIndex);
             }
         }
 
@@ -639,9 +639,9 @@ namespace PerfConsole
 
         private void SimpleWebForm_MouseDown(object sender, MouseEventArgs e)
         {
-            if (e.Button == MouseButtons.XButton2)
-                GoBack();
             if (e.Button == MouseButtons.XButton1)
+                GoBack();
+            if (e.Button == MouseButtons.XButton2)
                 GoForeward();
         }
 

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 
 using PerfConsole.Data;
 using PerfConsole.Data.Output;
@@ -24,6 +25,20 @@ namespace PerfConsole.Tests
 
             Assert.True(Session.WaitFor(() => File.Exists(Session.EditorLog)));
             Assert.Equal("+12 " + Session.Folder + "/Worker.cs", File.ReadAllText(Session.EditorLog).Trim());
+        }
+
+        [Fact]
+        public void DefaultWindowPageListsTheLoadedProfiles()
+        {
+            Session.Start();
+            // The page "default" opens, as its Save Html button writes it.
+            var page = (PerfData.IHtmlPrintable)System.Activator.CreateInstance(
+                typeof(Commands.BuiltIn.DefaultStarterWindow).GetNestedType("DefaultWindow", BindingFlags.NonPublic), true);
+
+            string html = page.GetHtml().ToString();
+
+            Assert.Contains("Starting a Top Down Analysis", html);
+            Assert.Contains("<td>run </td>", html);
         }
 
         class PlainTable : ConsoleTablePrinter<string>

@@ -90,9 +90,19 @@ namespace PerfConsole.Tests
                 OnUi(() => { forward.PerformClick(); return 0; });
                 Assert.Equal("modules @run", CommandBox(window));
 
+                // Picking the older entry from the drop-down moves the window back to it.
+                OnUi(() => { var box = (ToolStripComboBox)Item(window, ""); box.DroppedDown = true; box.SelectedIndex = 1; box.DroppedDown = false; return 0; });
+                Assert.Equal("functions @run | top 3", CommandBox(window));
+                Assert.False(OnUi(() => back.Enabled));
+                Assert.True(OnUi(() => forward.Enabled));
+
                 OnUi(() => { Item(window, "Clone Window").PerformClick(); return 0; });
                 Assert.True(Session.WaitFor(() => Windows().Length == 2));
-                Assert.True(Session.WaitFor(() => CommandBox(Windows()[1]) == "modules @run"));
+                Assert.True(Session.WaitFor(() => CommandBox(Windows()[1]) == "functions @run | top 3"));
+
+                // A command that fails still opens a window, with the failure page.
+                CoreCommands.ExecuteCommandSequenceToForm(null, "functions @nope", true);
+                Assert.True(Session.WaitFor(() => Windows().Length == 3));
 
                 // In console mode the form command refuses and the program goes on.
                 PublicSettings.WinFormOutput = false;

@@ -508,7 +508,8 @@ namespace PerfConsole.Commands.BuiltIn
                 command.AddReplacement("%%profile%%", TopDownAnalysisTableHtml.func);
                 FormCommandCollection.CommandList cmdList = new FormCommandCollection.CommandList();
                 cmdList.AddCommand(command);
-                this.idxCommandList = commands.AddCommandList(cmdList);
+                if (this.UseCommands)
+                    this.idxCommandList = commands.AddCommandList(cmdList);
 
                 List<Column> columns = new List<Column>();
                 columns.Add(new Column(typeof(string), "Profile Name"));
@@ -536,7 +537,8 @@ namespace PerfConsole.Commands.BuiltIn
                 command.AddReplacement("%%profile%%", BottomUpAnalysisTableHtml.func);
                 FormCommandCollection.CommandList cmdList = new FormCommandCollection.CommandList();
                 cmdList.AddCommand(command);
-                this.idxCommandList = commands.AddCommandList(cmdList);
+                if (this.UseCommands)
+                    this.idxCommandList = commands.AddCommandList(cmdList);
 
                 List<Column> columns = new List<Column>();
                 columns.Add(new Column(typeof(string), "Profile Name"));

@@ -498,7 +498,7 @@ namespace PerfConsole.Commands.BuiltIn
             }
             // BeginInvoke posts the work to the main form's UI thread without waiting. The caller
             // returns before the form is created.
-            CmdStart.mainForm.BeginInvoke(new InvisibleForm.CreateHtmlFormDelegate(CmdStart.mainForm.CreateHtmlForm), new Object[] { data.Commands.ToString(), GetHtmlPrintable(data) });
+            CmdStart.mainForm.BeginInvoke(new InvisibleForm.CreateHtmlFormDelegate(CmdStart.mainForm.CreateHtmlForm), new Object[] { data == null ? "" : data.Commands.ToString(), GetHtmlPrintable(data) });
         }
 
         public static void InvokeToForm(
