@@ -39,14 +39,15 @@ namespace PerfConsole.Commands
 
             if (tmp != null)
             {
-                // If the new PerfData had no CallStack, clone it from the old one
-                if (tmp.Commands == null || tmp.Commands.Count == 0)
+                // If the new PerfData had no CallStack, clone it from the old one, when there is one
+                bool inherited = tmp.Commands == null || tmp.Commands.Count == 0;
+                if (inherited && obj != null)
                     tmp.Commands = (CommandStack)obj.Commands.Clone();
 
                 // Then, check to make sure we are at the tail of the CallStack
                 // If we aren't, the CallStack probably has an older run saved in it
-                //  Make sure to overwrite the recent run
-                if (tmp.Commands.Count == 0 || tmp.Commands.Peek().Name != this.Name)
+                //  Make sure to record this run on top of it, even when the older run has the same name
+                if (inherited || tmp.Commands.Count == 0 || tmp.Commands.Peek().Name != this.Name)
                     if (input == "")
                         tmp.Commands.Push(this.Name, new object[] { });
                     else

@@ -596,6 +596,10 @@ namespace PerfConsole.Commands
                             args = new object[] { };
                         }
                         Exception exRebuilt = (Exception)ci.Invoke(args);
+                        // The handlers below report parameter errors, so the command's own index
+                        // and format errors are passed on as a failed command.
+                        if (exRebuilt is IndexOutOfRangeException || exRebuilt is FormatException)
+                            throw new OperationNotSupportedException(Name, "Command failed with exception: " + ex.InnerException.Message);
                         throw exRebuilt;
                     }
                     catch (ArgumentException ex)

@@ -151,7 +151,7 @@ namespace PerfConsole.Data
                 if (inited) { ERROR.WRITE("This CallTreeMap has already been initialized"); }
 
                 //Remember the original minimum depth, it'll be useful for relevelling
-                int originalMinDepth = map.root.Children[0].Depth;
+                int originalMinDepth = map.root.HasChildren ? map.root.Children[0].Depth : 0;
                 // These are the names of matched ancestors on the current path. A recursive call
                 // to a match is not added again beneath an outer call to the same function.
                 SimpleStack<string> parentRoutes = new SimpleStack<string>();
@@ -167,8 +167,6 @@ namespace PerfConsole.Data
                     c.ReLevel(originalMinDepth);
                 }
                 root.SortInternal();
-                // This line assumes the source tree has at least one child; an empty source map
-                // throws when Children[0] is read above.
                 maxDepth = map.maxDepth - newMinDepth;
                 inited = true;
             }
@@ -292,8 +290,9 @@ namespace PerfConsole.Data
                         // accumulated inclusive of the chain below it. With a callee inclusive of
                         // 10 and a caller exclusive of 3, the wrapper shows 13.
                         CallTreeEntry temp = new CallTreeEntry(new PerfConsole.Data.Types.Function(parent.Name, parent.ModuleName, parent.FunctionAddress, parent.ExclusivePercentage, parent.ExclusivePercentage + root.InclusivePercentage, 0, 0, parent.Filename, parent.LineNumber));
-                        // This zeroes the exclusive value on the source map's own entry, so later
-                        // searches over the same tree see 0 for that caller.
+                        // This zeroes the exclusive value on the walked map's entry, so a later
+                        // match through the same caller does not count it again. GetCalleeMap
+                        // walks a copy, so the source tree keeps its values.
                         parent.ExclusivePercentage = 0.0f;
 
                         temp.AddChild(root); //temp will become the child, root the parent
@@ -645,8 +644,7 @@ namespace PerfConsole.Data
         {
             CallTreeData newData = (CallTreeData)CloneEmpty();
             // TrimDepth, Trim, TrimException, Search and GetCalleeMap each build a new object and
-            // leave this instance's tree unchanged, except that GetCalleeMap zeroes exclusive
-            // percentages on the source map.
+            // leave this instance's tree unchanged.
             newData.map.InitDepth(this.map, depth);
             return newData;
         }
@@ -733,7 +731,7 @@ namespace PerfConsole.Data
         public CallTreeData GetCalleeMap(string functionName, SearchType type, int depth)
         {
             CallTreeData newData = (CallTreeData)CloneEmpty();
-            newData.map.InitCallee(this.map, functionName, type, depth);
+            newData.map.InitCallee(((CallTreeData)Clone()).map, functionName, type, depth);
             return newData;
         }
         #endregion ISearchable

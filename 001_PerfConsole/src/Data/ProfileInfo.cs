@@ -22,6 +22,7 @@ namespace PerfConsole.Data
         public override PerfData Clone()
         {
             ProfileInfo p = new ProfileInfo();
+            p.CloneInternal(this);
             foreach (string key in this.info.Keys)
             {
                 p.info.Add(key, this.info[key]);

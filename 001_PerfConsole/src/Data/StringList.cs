@@ -75,12 +75,12 @@ namespace PerfConsole.Data
         /// <param name="sl">The sl.</param>
         public virtual void Add(StringList sl)
         {
-            // A coloured list cannot be merged into plain string storage. The cast of this throws
-            // InvalidCastException unless this object is itself a ColoredStringList, and that
-            // override normally intercepts the call first.
+            // A coloured list cannot be merged into plain string storage, so its entries are
+            // added as their plain text. A ColoredStringList receiver takes its own override.
             if (sl is ColoredStringList)
             {
-                ((ColoredStringList)this).Add((ColoredStringList)sl); //use the other
+                for (int i = 0; i < sl.Count; i++)
+                    Add(sl[i]);
                 return;
             }
 

@@ -133,7 +133,7 @@ namespace PerfConsole.Settings
             {
                 ERROR.WRITE( "No setting named '" + name + "'" );
             }
-            catch (FormatException )
+            catch (SystemException e) when (e is FormatException || e is OverflowException)
             {
                 ERROR.WRITE( "Value='" + value + "' could not be parsed into correct type for property" );
             }

@@ -129,9 +129,11 @@ namespace PerfConsole.Data.Types
 
         public void Fold(CallTreeEntry other)
         {
-            // Only the percentages are summed. The sample counts keep this entry's values.
+            // The percentages and the sample counts are summed.
             this.perInclusive += other.InclusivePercentage;
             this.perExclusive += other.ExclusivePercentage;
+            this.sampleInclusive += other.InclusiveSamples;
+            this.sampleExclusive += other.ExclusiveSamples;
 
             if (other.HasChildren)
             {
@@ -139,8 +141,8 @@ namespace PerfConsole.Data.Types
                 {
                     bool childrenMatched = false;
                     // Each of other's children folds into the first equal child here or is
-                    // appended. Appended entries are the same objects, not copies, so both trees
-                    // then share them.
+                    // appended. Appended entries are copies, so later folds into this tree leave
+                    // other's entries unchanged.
                     foreach (CallTreeEntry oc in other.children)
                     {
                         childrenMatched = false;
@@ -155,16 +157,16 @@ namespace PerfConsole.Data.Types
                         }
                         if (!childrenMatched)
                         {
-                            this.AddChild(oc);
+                            this.AddChild((CallTreeEntry)oc.Clone());
                         }
                     }
                 }
                 else // just copy them over
                 {
-                    // These children are attached by reference, not copied.
+                    // These children are attached as copies, as above.
                     foreach (CallTreeEntry otherChildren in other.children)
                     {
-                        AddChild(otherChildren);
+                        AddChild((CallTreeEntry)otherChildren.Clone());
                     }
                 }
             }
@@ -267,8 +269,8 @@ namespace PerfConsole.Data.Types
             if (usePadding)
             {
                 // Padding is two spaces per level, so depth 3 gives six. The default depth of -1
-                // makes this constructor throw ArgumentOutOfRangeException.
-                indent = new string(' ', depth * 2);
+                // gives none.
+                indent = new string(' ', Math.Max(depth, 0) * 2);
             }
             return indent + ModuleName + "!" + Name
                 + " [" + ExclusivePercentage + "," + InclusivePercentage + "]";

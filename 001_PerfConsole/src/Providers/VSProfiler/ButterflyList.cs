@@ -235,6 +235,9 @@ namespace PerfConsole.Providers.VSProfiler {
                                         if (aggregateFunc.Name == null || aggregateFunc.Name == "") {
                                             do {
                                                 if (!reader.ReadLine(out line)) {
+                                                    if (current != null) {
+                                                        current.SortInternal();
+                                                    }
                                                     return ccdata;
                                                 }
                                                 type = (CALLERCALLEE_TYPE)line.GetColAsInt(TYPE_COL);
@@ -242,8 +245,9 @@ namespace PerfConsole.Providers.VSProfiler {
                                             continue;
                                         }
 
-                                        // The previous butterfly is sorted only when the next one
-                                        // starts, once all its callers and callees are in.
+                                        // The previous butterfly is sorted when the next one starts,
+                                        // once all its callers and callees are in; the last one is
+                                        // sorted when the file ends.
                                         Butterfly nextCurrent = new Butterfly(aggregateFunc, index);
 
                                         if (current != null) {
@@ -266,6 +270,9 @@ namespace PerfConsole.Providers.VSProfiler {
                             } catch (Exception e) {
                                 ERROR.WRITE("Exception in CallerCalleeCSVReader (1), e=" + e.ToString());
                             }
+                        }
+                        if (current != null) {
+                            current.SortInternal();
                         }
                     }
                 } catch (FileNotFoundException) {

@@ -227,7 +227,7 @@ namespace PerfConsole.Providers.VSProfiler
 
 								long address = ll.GetColAsLong(COL_FUNCTION_ADDRESS);
 								string functionName = ll.GetColAsString(COL_FUNCTION_NAME);
-								if (profileType == ProfileType.Sampled && functionName == "" || functionName[0] == '<' && functionName == "<no symbol>")
+								if (profileType == ProfileType.Sampled && functionName == "" || functionName != "" && functionName[0] == '<' && functionName == "<no symbol>")
 								{
 									// Named by the address in decimal, so address 4198400 gives
 									// the name "4198400".

@@ -25,7 +25,7 @@ namespace PerfConsole.Data.Output.Html
             this.StartTable();
             if (PublicSettings.ShowCommand)
             {
-                AddTitle(data.Commands.ToString());
+                AddTitle(CleanText(data.Commands.ToString()));
             }
         }
 

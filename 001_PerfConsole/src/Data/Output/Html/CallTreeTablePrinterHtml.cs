@@ -307,9 +307,8 @@ namespace PerfConsole.Data.Output.Html
             if (PublicSettings.CallTreeSeparators && !cte.HasChildren)
             {
                 padding = CreatePaddingNoCleanText(dropList, depth, "&nbsp;");
-                // The width of the separator row follows PublicSettings.ShowCounts rather than
-                // this.ShowCounts.
-                if (PublicSettings.ShowCounts)
+                // The width of the separator row follows this.ShowCounts, as the header does.
+                if (this.ShowCounts)
                     this.AddInternal("", "", "", "", padding, "");
                 else
                     this.AddInternal("", "", padding, "");
