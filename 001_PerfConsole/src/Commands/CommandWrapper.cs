@@ -47,7 +47,7 @@ namespace PerfConsole.Commands
                 // Then, check to make sure we are at the tail of the CallStack
                 // If we aren't, the CallStack probably has an older run saved in it
                 //  Make sure to record this run on top of it, even when the older run has the same name
-                if (inherited || tmp.Commands.Count == 0 || tmp.Commands.Peek().Name != this.Name)
+                if (inherited || tmp.Commands.Peek().Name != this.Name)
                     if (input == "")
                         tmp.Commands.Push(this.Name, new object[] { });
                     else
