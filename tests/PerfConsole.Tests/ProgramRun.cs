@@ -23,9 +23,9 @@ namespace PerfConsole.Tests
             string testFolder = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
             string configuration = Path.GetFileName(Path.GetDirectoryName(testFolder));
             string dir = testFolder;
-            while (!Directory.Exists(Path.Combine(dir, "001_PerfConsole")))
+            while (!Directory.Exists(Path.Combine(dir, "src", "PerfConsole")))
                 dir = Path.GetDirectoryName(dir);
-            return Path.Combine(dir, "001_PerfConsole", "src", "bin", configuration, "net48");
+            return Path.Combine(dir, "src", "PerfConsole", "bin", configuration, "net48");
         }
 
         /// <summary>A new empty folder for one test's files.</summary>
