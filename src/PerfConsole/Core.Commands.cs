@@ -258,8 +258,7 @@ namespace PerfConsole
             ConstructorInfo cinfo = generic.GetConstructor( System.Type.EmptyTypes );  
             // The generic type argument is known only at run time, so the tuple is created through
             // reflection with its parameterless constructor.
-            object bob = cinfo.Invoke ( new object[] { } );
-            IPerfDataGenericTuple result = (IPerfDataGenericTuple) bob;  
+            IPerfDataGenericTuple result = (IPerfDataGenericTuple) cinfo.Invoke ( new object[] { } );
 
             foreach(PerfData i in list) 
                 result.Add(i);

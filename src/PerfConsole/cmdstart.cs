@@ -106,10 +106,10 @@ namespace PerfConsole
             }
             internal static void LoadConfiguration(string exePath)
             {
-                string[] x1;
-                string[] x2;
+                string[] commandDlls;
+                string[] providerDlls;
                 bool useDefaults;
-                LoadConfiguration(exePath, out x1, out x2, out useDefaults);
+                LoadConfiguration(exePath, out commandDlls, out providerDlls, out useDefaults);
             }
             /// <summary>
             /// Reads pc.config from each configuration path in turn and merges every file found, so
